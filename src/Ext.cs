@@ -1,0 +1,50 @@
+using System;
+using System.Collections.Generic;
+
+namespace InstallerLogic
+{
+    /// <summary>
+    /// Простые методы для работы с объектами
+    /// </summary>
+    public static class Ext
+    {
+        /// <summary>
+        /// Для словаря с объектом
+        /// </summary>
+        /// <typeparam name="T">Тип значения</typeparam>
+        /// <param name="dct">Словарь</param>
+        /// <param name="key">Ключ</param>
+        /// <param name="value">Значение</param>
+        public static void set<T>(this IDictionary<string, object> dct, string key, T value)
+        {
+            // Adds or overwrites the key.
+            dct[key] = value;
+        }
+        /// <summary>
+        /// Для словаря с объектом
+        /// </summary>
+        /// <typeparam name="T">Тип значения</typeparam>
+        /// <param name="dct">Словарь</param>
+        /// <param name="key">Ключ</param>
+        /// <param name="defVal">Значение по умолчанию</param>
+        /// <returns>Значение</returns>
+        public static T get<T>(this IDictionary<string, object> dct, string key, T defVal = default(T))
+        {
+            object value;
+            try
+            {
+                if (dct.TryGetValue(key, out value))
+                {
+                    // Convert.ChangeType turns stored types into T, e.g. a stored long into int; a
+                    // missing key, null value, failed cast or overflow gives defVal.
+                    return (T)Convert.ChangeType(value, typeof(T));
+                }
+            }
+            catch
+            {
+            }
+
+            return defVal;
+        }
+    }
+}
