@@ -84,7 +84,7 @@ namespace InstallerLogic
                 {
                     System.Threading.Thread.CurrentThread.CurrentCulture = ci;
                     System.Threading.Thread.CurrentThread.CurrentUICulture = ci;
-                    App.Context["Locale"] = Utils.getLocale(ci, sameRegionFormat: true);
+                    App.Context["Locale"] = Utils.getLocale(ci, asShortName: true);
                 }
             }
 

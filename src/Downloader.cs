@@ -1,8 +1,6 @@
 using System;
 using System.Net.Http;
 using System.Net;
-using Ext;
-using Ext.Net;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;

@@ -91,7 +91,7 @@ namespace InstallerLogic
             {
                 // Any download failure, including cancellation, falls back to the built-in copy so
                 // the panel always ends up with an agreement.
-                var resources = Application.GetResourceStream(new Uri(ProductResources.CommonEulaResource));
+                var resources = Application.GetResourceStream(new Uri(ProductResources.EulaResource));
                 eulaStream = resources.Stream;
                 Statistics.logEvent(Statistics.Events.EulaShown, "Error");
             }

@@ -24,14 +24,14 @@ namespace InstallerLogic {
     public static string LogFileName {
       get {
         if (_logPath == null)
-          _logPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"parallels_inst.log");
+          _logPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), CommonDefines.LOG_FILENAME);
         return _logPath;
       }
     }
 
     static void LogWriteRaw(string message) {
       // Same log file is used by different processes, synchronize:
-      using (Mutex mutex = new Mutex(false, @"Parallels-INST-Log-Mutex")) {
+      using (Mutex mutex = new Mutex(false, CommonDefines.LOG_MUTEX_NAME)) {
         // the right way is to catch exceptions around 'mutex.WaitOne' and retry.
         for (int retry = 0; ; ++retry) {
           try {

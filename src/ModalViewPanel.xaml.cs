@@ -2,8 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;
-using Ext;
-using Ext.Net;
 using System.Timers;
 using Microsoft.Win32;
 
