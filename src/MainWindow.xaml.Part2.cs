@@ -64,6 +64,11 @@ namespace InstallerLogic
             _throbber.Visibility = Visibility.Hidden;
             _mainPanel.Visibility = Visibility.Visible;
         }
+
+        internal void eulaAccepted()
+        {
+            showMainPanel();
+        }
         #endregion Methods
 
         internal void showLegacyOsMessage(string rejectDetailsUrl, Uri downloadUrl)
