@@ -27,7 +27,6 @@ namespace InstallerLogic
         /// Shared by every request and the download, so cancel stops them all.
         /// </summary>
         private readonly CancellationTokenSource _cancellator = new CancellationTokenSource();
-        private readonly WiConfigValues _wiConfig = new WiConfigValues();
 
         #endregion Fields
 
@@ -121,9 +120,10 @@ namespace InstallerLogic
                 return;
             }
 
-            _wiConfig.loadValues(readText(downloader.OutputStream));
-            if (_wiConfig.HasError)
-                Logging.Log("wi_config: " + _wiConfig.Error);
+            var wiConfig = new WiConfigValues();
+            wiConfig.loadValues(readText(downloader.OutputStream));
+            if (wiConfig.HasError)
+                Logging.Log("wi_config: " + wiConfig.Error);
         }
 
         private void eulaShown(bool accepted, bool alreadyAccepted)
