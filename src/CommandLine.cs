@@ -119,9 +119,8 @@ namespace InstallerLogic
 
             if(!string.IsNullOrEmpty(LocaleName))
             {
-                // GetCultureInfo throws on an unknown culture name rather than returning null, so
-                // a bad locale aborts this method.
-                var ci = System.Globalization.CultureInfo.GetCultureInfo(LocaleName);
+                // An unknown culture name gives null, so a bad locale is skipped.
+                var ci = Utils.findCulture(LocaleName);
                 if(ci != null)
                 {
                     System.Threading.Thread.CurrentThread.CurrentCulture = ci;

@@ -79,7 +79,7 @@ namespace InstallerLogic
             // note: Context must be initialzied
             if(!string.IsNullOrEmpty(UseLocale.Value))
             {
-                var ci = System.Globalization.CultureInfo.GetCultureInfo(UseLocale.Value);
+                var ci = Utils.findCulture(UseLocale.Value);
                 if(ci != null)
                 {
                     System.Threading.Thread.CurrentThread.CurrentCulture = ci;

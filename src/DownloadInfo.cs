@@ -158,11 +158,13 @@ namespace InstallerLogic
         }
         private void createFile()
         {
-            // The file is created in the current directory under the link's last path segment, so
-            // two links with the same name share one file.
+            // The file is created in the current directory under the link's last path segment; when
+            // another entry's file has that name, in a folder named by this Id, so that file is kept.
             var filename = System.IO.Path.GetFileName(Link);
 
             Version = Utils.versionFromFilename(filename);
+            if(_infos.Any(x => x != this && string.Equals(x.Path, System.IO.Path.GetFullPath(filename), StringComparison.OrdinalIgnoreCase)))
+                filename = System.IO.Path.Combine(Directory.CreateDirectory(Id).FullName, filename);
 
             using(var f = File.Create(filename))
             {

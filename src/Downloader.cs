@@ -146,6 +146,11 @@ namespace InstallerLogic
                 
                 resp = resp.EnsureSuccessStatusCode();
 
+                // A server that ignores the Range sends the whole resource again, so the output
+                // starts over.
+                if(OutputStream.Length > 0 && HttpStatus != HttpStatusCode.PartialContent)
+                    OutputStream.SetLength(0);
+
                 // A ChunkSize of zero or less falls back to 65535 bytes.
                 int buffSize = ChunkSize > 0 ? ChunkSize : 65535;
 

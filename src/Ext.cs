@@ -35,8 +35,11 @@ namespace InstallerLogic
             {
                 if (dct.TryGetValue(key, out value))
                 {
-                    // Convert.ChangeType turns stored types into T, e.g. a stored long into int; a
-                    // missing key, null value, failed cast or overflow gives defVal.
+                    // A value that already is a T is returned as it is; otherwise Convert.ChangeType
+                    // turns stored types into T, e.g. a stored long into int; a missing key, null
+                    // value, failed cast or overflow gives defVal.
+                    if (value is T)
+                        return (T)value;
                     return (T)Convert.ChangeType(value, typeof(T));
                 }
             }

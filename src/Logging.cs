@@ -39,6 +39,8 @@ namespace InstallerLogic {
             break;
           }
           catch (AbandonedMutexException){
+            // The wait took the abandoned mutex: release it, so that it is held once, then wait again.
+            mutex.ReleaseMutex();
             if (retry > 9)
               throw;
           }

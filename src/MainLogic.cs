@@ -187,12 +187,15 @@ namespace InstallerLogic
         }
 
         /// <summary>
-        /// The file is opened for append, so the Downloader asks only for the part it lacks.
+        /// The file is written from its end, so the Downloader asks only for the part it lacks; it
+        /// isn't opened for append, since the Downloader starts it over when the server ignores
+        /// the Range.
         /// </summary>
         private bool downloadInstaller(Uri link, string path)
         {
-            using (var file = new FileStream(path, FileMode.Append, FileAccess.Write))
+            using (var file = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write))
             {
+                file.Seek(0, SeekOrigin.End);
                 var downloader = new Downloader(_cancellator.Token) { OutputStream = file };
                 return downloader.request(link.AbsoluteUri, (done, total) => Utils.execInDispatcher(() => ActionProgress?.Invoke(done, total)));
             }

@@ -59,6 +59,7 @@ namespace InstallerLogic
             if (_currentPanel != null)
             {
                 _contentGrid.Children.Remove(_currentPanel);
+                _currentPanel = null;
             }
 
             _throbber.Visibility = Visibility.Hidden;

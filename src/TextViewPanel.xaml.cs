@@ -50,6 +50,7 @@ namespace InstallerLogic
             // Loading into the empty selection of a fresh box inserts the whole RTF document at
             // the start.
             _eulaBox.Selection.Load(eulaStream, DataFormats.Rtf);
+            eulaStream.Dispose();
 
             TextRange range = new TextRange(_eulaBox.Document.ContentStart, _eulaBox.Document.ContentEnd);
             // Walks context positions one at a time, so a marker only matches when it sits wholly

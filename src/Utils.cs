@@ -176,9 +176,10 @@ namespace InstallerLogic
             // same.
             if(_osVersion == null)
             {
+                RegistryKey rkey = null;
                 try
                 {
-                    RegistryKey rkey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
+                    rkey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
 
                     // UBR is read as an int; if it is missing or has another type, revision 0 is
                     // used.
@@ -218,6 +219,10 @@ namespace InstallerLogic
                 catch (Exception ex)
                 {
                     Logging.Log(string.Format("Failed to get OS version: {0}", ex));
+                }
+                finally
+                {
+                    rkey?.Dispose();
                 }
 
                 if(_osVersion == null)
@@ -300,6 +305,21 @@ namespace InstallerLogic
             }
 
             return cultureToAbbreviation(ci);
+        }
+
+        /// <summary>
+        /// Null for a name that no culture has, where GetCultureInfo throws.
+        /// </summary>
+        internal static CultureInfo findCulture(string name)
+        {
+            try
+            {
+                return CultureInfo.GetCultureInfo(name);
+            }
+            catch (CultureNotFoundException)
+            {
+                return null;
+            }
         }
 
         internal static string cultureToShortName(CultureInfo ci)
@@ -508,8 +528,9 @@ namespace InstallerLogic
                 RegistryKey rootKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
                 if(rootKey != null)
                 {
-                    rootKey = rootKey.OpenSubKey(@"SOFTWARE\Microsoft\Cryptography", false);
-                    return rootKey?.GetValue("MachineGuid") as string;
+                    using (rootKey)
+                    using (RegistryKey key = rootKey.OpenSubKey(@"SOFTWARE\Microsoft\Cryptography", false))
+                        return key?.GetValue("MachineGuid") as string;
                 }
             }
             catch(Exception ex)
@@ -585,11 +606,13 @@ namespace InstallerLogic
         private static string getFromWmi(string wql, string prm)
         {
             using (ManagementObjectSearcher moSearcher = new ManagementObjectSearcher(wql))
+            using (ManagementObjectCollection results = moSearcher.Get())
             {
-                foreach (var queryObj in moSearcher.Get())
+                foreach (var queryObj in results)
                 {
                     // Only the first result is used; a non-string property gives null.
-                    return queryObj[prm] as string;
+                    using (queryObj)
+                        return queryObj[prm] as string;
                 }
             }
 

@@ -21,6 +21,7 @@ namespace InstallerLogic.Tests
         private readonly HttpListener _listener = new HttpListener();
         private readonly string _url;
         private string _rangeSeen;
+        private bool _ignoreRange;
 
         public DownloaderTests()
         {
@@ -56,14 +57,14 @@ namespace InstallerLogic.Tests
 
                 var response = context.Response;
                 _rangeSeen = context.Request.Headers["Range"];
-                int from = _rangeSeen == null ? 0 : int.Parse(_rangeSeen.Substring("bytes=".Length).TrimEnd('-'));
+                int from = _rangeSeen == null || _ignoreRange ? 0 : int.Parse(_rangeSeen.Substring("bytes=".Length).TrimEnd('-'));
                 if (from >= Installer.Length)
                 {
                     response.StatusCode = 416;
                 }
                 else
                 {
-                    response.StatusCode = _rangeSeen == null ? 200 : 206;
+                    response.StatusCode = from == 0 ? 200 : 206;
                     response.ContentLength64 = Installer.Length - from;
                     response.OutputStream.Write(Installer, from, Installer.Length - from);
                 }
@@ -99,6 +100,20 @@ namespace InstallerLogic.Tests
             Assert.Equal("bytes=10-", _rangeSeen);
             Assert.Equal(Installer, output.ToArray());
             Assert.Equal(Installer.Length, lastTotal);
+        }
+
+        [Fact]
+        public void aResumeAnsweredWithTheWholeFileStartsTheOutputOver()
+        {
+            _ignoreRange = true;
+            var output = new MemoryStream();
+            output.Write(Installer, 0, 10);
+            var downloader = new Downloader(CancellationToken.None) { OutputStream = output };
+
+            Assert.True(downloader.request(_url));
+
+            Assert.Equal("bytes=10-", _rangeSeen);
+            Assert.Equal(Installer, output.ToArray());
         }
 
         [Fact]
