@@ -6,9 +6,9 @@ namespace InstallerLogic
     /// </summary>
     internal class CepAgreementViewPanel : TextViewPanel
     {
-        private MainLogic.AgreemnetShownCB _shownResultAction;
+        private MainLogic.AgreementShownCB _shownResultAction;
         
-        internal CepAgreementViewPanel(MainLogic.AgreemnetShownCB shownResultAction)
+        internal CepAgreementViewPanel(MainLogic.AgreementShownCB shownResultAction)
         {
             _shownResultAction = shownResultAction;
 

@@ -83,7 +83,7 @@ namespace InstallerLogic
 
                 //////////////////////////////////////////
                 /// Process response
-                processResponce(responseTask.Result, progress).Wait(CancelToken);
+                processResponse(responseTask.Result, progress).Wait(CancelToken);
             }
             catch(Exception ex)
             {
@@ -129,7 +129,7 @@ namespace InstallerLogic
             }
         }
 
-        private async Task<bool> processResponce(HttpResponseMessage resp, Action<int, int> progress)
+        private async Task<bool> processResponse(HttpResponseMessage resp, Action<int, int> progress)
         {
             try
             {

@@ -9,9 +9,9 @@ namespace InstallerLogic
     /// </summary>
     internal class EulaViewPanel : TextViewPanel
     {
-        private MainLogic.AgreemnetShownCB _shownResultAction;
+        private MainLogic.AgreementShownCB _shownResultAction;
         
-        internal EulaViewPanel(MainLogic.AgreemnetShownCB shownResultAction)
+        internal EulaViewPanel(MainLogic.AgreementShownCB shownResultAction)
         {
             _shownResultAction = shownResultAction;
 

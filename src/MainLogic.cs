@@ -16,7 +16,7 @@ namespace InstallerLogic
     {
         internal enum States { None, WaitingForUrl, Checking, Downloading, Installing, InstallFinished, DownloadError, InstallError, Finalize, Cancelled }
         internal enum RecoverableErrors { DownloadErrors, UnreliableConnection }
-        internal delegate void AgreemnetShownCB(bool accepted, bool alreadyAccepted);
+        internal delegate void AgreementShownCB(bool accepted, bool alreadyAccepted);
 
         private const int TRIES_COUNT = 3;
         private const int RETRY_DELAY_MS = 3000;
@@ -41,7 +41,7 @@ namespace InstallerLogic
 
         internal event Action<States> StateChanged;
         internal event Action<int, int> ActionProgress;
-        internal event Action<RecoverableErrors> RecoverableErrorOccured;
+        internal event Action<RecoverableErrors> RecoverableErrorOccurred;
 
         #endregion Events
 
@@ -83,7 +83,7 @@ namespace InstallerLogic
                 }
 
                 setState(States.Checking);
-                if (!WinVerifiy.checkFile(info.Path))
+                if (!WinVerify.checkFile(info.Path))
                 {
                     info.remove();
                     setState(States.DownloadError);
@@ -214,7 +214,7 @@ namespace InstallerLogic
 
             try
             {
-                using (var process = Process.Start(path, Utils.makeAgumentsString(args)))
+                using (var process = Process.Start(path, Utils.makeArgumentsString(args)))
                 {
                     process.WaitForExit();
                     Logging.Log("Installer exit code: {0}", process.ExitCode);
@@ -243,7 +243,7 @@ namespace InstallerLogic
                 if (tryNumber == TRIES_COUNT)
                     return false;
 
-                Utils.execInDispatcher(() => RecoverableErrorOccured?.Invoke(error));
+                Utils.execInDispatcher(() => RecoverableErrorOccurred?.Invoke(error));
                 if (_cancellator.Token.WaitHandle.WaitOne(RETRY_DELAY_MS))
                     throw new OperationCanceledException(_cancellator.Token);
             }

@@ -21,13 +21,13 @@ namespace InstallerLogic
             // The handlers are attached after the UI elements exist, because they write to them.
             App.Logic.StateChanged += mainLogicStateChanged;
             App.Logic.ActionProgress += mainLogicProgress;
-            App.Logic.RecoverableErrorOccured += mainLogicRecoverableErrorOccured;
+            App.Logic.RecoverableErrorOccurred += mainLogicRecoverableErrorOccurred;
 
             _productTitle.Text = ProductResources.ApplicationName;
             _productDescription.Text = Strings.mainDescription;
         }
 
-        void mainLogicRecoverableErrorOccured(MainLogic.RecoverableErrors error)
+        void mainLogicRecoverableErrorOccurred(MainLogic.RecoverableErrors error)
         {
             // Both download-related errors show the same message. Any other error value leaves the
             // description unchanged.

@@ -7,7 +7,7 @@ namespace InstallerLogic
     {
         #region Methods
 
-        internal void showEula(MainLogic.AgreemnetShownCB eulaShown)
+        internal void showEula(MainLogic.AgreementShownCB eulaShown)
         {
             _throbber.Visibility = Visibility.Hidden;
 
@@ -28,7 +28,7 @@ namespace InstallerLogic
             showViewPanel(panel);
         }
 
-        internal void showCepAgreement(MainLogic.AgreemnetShownCB caShown)
+        internal void showCepAgreement(MainLogic.AgreementShownCB caShown)
         {
             _throbber.Visibility = Visibility.Hidden;
 

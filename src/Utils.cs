@@ -234,7 +234,7 @@ namespace InstallerLogic
             return _osVersion;
         }
 
-        internal static string makeAgumentsString(List<string> args)
+        internal static string makeArgumentsString(List<string> args)
         {
             List<string> res = new List<string>(args.Count);
             foreach (string arg in args)

@@ -11,13 +11,13 @@ namespace InstallerLogic {
             _items = new WiConfigValue[0];
         }
 
-        internal void loadValues(string cloudResponce) {
+        internal void loadValues(string cloudResponse) {
             try {
                 Error = null;
                 _items = new WiConfigValue[0];
                 // Each call starts from an empty, error-free state, so a reply that fails or lacks
                 // "wi_config" leaves no values from an earlier call.
-                Dictionary<string, object> jobj = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(cloudResponce);
+                Dictionary<string, object> jobj = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(cloudResponse);
                 if (jobj == null) {
                     return;
                 }
@@ -45,7 +45,7 @@ namespace InstallerLogic {
             } catch (Exception e) {
                 // Any parse or lookup failure lands here, leaving HasValues false and HasError
                 // true.
-                Logging.Log(string.Format("Failed to parse cloud responce '{0}':\n{1}", cloudResponce, e));
+                Logging.Log(string.Format("Failed to parse cloud responce '{0}':\n{1}", cloudResponse, e));
                 Error = @"Error JSON";
             }
         }

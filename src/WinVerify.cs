@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 namespace InstallerLogic
 {
     //  details about Native methods http://pinvoke.net/default.aspx/wintrust.WinVerifyTrust
-    static class WinVerifiy
+    static class WinVerify
     {
         static Guid WINTRUST_ACTION_GENERIC_VERIFY_V2 = new Guid("{00AAC56B-CD44-11d0-8CC2-00C04FC295EE}");
 
