@@ -104,13 +104,13 @@ namespace InstallerLogic
 
         private Stream getEULAFromUrl(string eulaUrl)
         {  
-            Downloader verInfo = new Downloader(_cancellator.Token);
-            if (!verInfo.request(eulaUrl, null))
+            Downloader downloader = new Downloader(_cancellator.Token);
+            if (!downloader.request(eulaUrl, null))
             {
                 return null;
             }
 
-            return verInfo.OutputStream;            
+            return downloader.OutputStream;            
             
         }
     }

@@ -183,7 +183,7 @@ namespace InstallerLogic
 
                     // UBR is read as an int; if it is missing or has another type, revision 0 is
                     // used.
-                    int minorVersion = (rkey.GetValue("UBR") as int?) ?? 0;
+                    int revision = (rkey.GetValue("UBR") as int?) ?? 0;
 
                     OSVERSIONINFOEX osInfo = new OSVERSIONINFOEX();
                     osInfo.OSVersionInfoSize = Marshal.SizeOf(typeof(OSVERSIONINFOEX));
@@ -197,7 +197,7 @@ namespace InstallerLogic
                     }
                     else
                     {
-                        _osVersion = new VersionWrap(osInfo.MajorVersion, osInfo.MinorVersion, osInfo.BuildNumber, minorVersion);
+                        _osVersion = new VersionWrap(osInfo.MajorVersion, osInfo.MinorVersion, osInfo.BuildNumber, revision);
                     }
 
                     if(_osVersion == null)
@@ -212,7 +212,7 @@ namespace InstallerLogic
                             _osVersion = new VersionWrap(major.Value,
                                                         (rkey.GetValue("CurrentMinorVersionNumber") as int?) ?? 0,
                                                         build,
-                                                         minorVersion);
+                                                         revision);
                         }
                     }
                 }
