@@ -110,15 +110,15 @@ namespace InstallerLogic
             State = States.Failed;
 
             // search WebException to get the most concrete status
-            Exception webEx = null;
+            WebException webEx = null;
             var currEx = ex;
             while(currEx != null && (webEx = currEx as WebException) == null)
                 currEx = currEx.InnerException;
 
             if(webEx != null)
             {
-                WebExStatus = ((WebException)webEx).Status;
-                var webRespStream = ((WebException)webEx)?.Response?.GetResponseStream();
+                WebExStatus = webEx.Status;
+                var webRespStream = webEx.Response?.GetResponseStream();
                 if(webRespStream != null)
                 {
                     using(var reader = new StreamReader(webRespStream))

@@ -10,7 +10,7 @@ namespace InstallerLogic
         {
             // "--clear" takes priority: the cache is cleared and the installer is not launched,
             // whatever other arguments are present.
-            if (args.Contains("--clear"))
+            if (args.Contains(CommonDefines.ARG_CLEAR))
                 return App.clearCaches();
             return App.launch(args);
         }

@@ -76,7 +76,7 @@ namespace InstallerLogic {
 
     // Called only once:
     private static bool getIsExtendedLoggingOn() {
-      if (Environment.GetCommandLineArgs().Contains("--verbose"))
+      if (Environment.GetCommandLineArgs().Contains(CommonDefines.ARG_VERBOSE))
         return true;
       // Settings or its value may be missing; either case means extended logging is off.
       return App.Settings?.ExtendedLogging?.Value == true;

@@ -181,9 +181,7 @@ namespace InstallerLogic
         private Stream getStreamFromUrl(String url)
         {
             Downloader downloader = new Downloader(_cancellator.Token);
-            bool success = downloader.request(url);
-
-            if (!success)
+            if (!downloader.request(url))
                 return null;
 
             return downloader.OutputStream;
@@ -191,8 +189,7 @@ namespace InstallerLogic
 
         private void performLinkNavigate(object sender, RequestNavigateEventArgs e)
         {
-            string url = e.Uri.AbsoluteUri;
-            onLinkClicked(url);
+            onLinkClicked(e.Uri.AbsoluteUri);
         }
 
         /// <summary>

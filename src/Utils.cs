@@ -417,7 +417,7 @@ namespace InstallerLogic
 
             const double mb = 1024d * 1024d;
 
-            double sizeMb = ((double)size) / mb;
+            double sizeMb = size / mb;
             if (sizeMb < 1)
                 sizeMb = 1;
 
